@@ -17,6 +17,6 @@ public class LawManager : MonoBehaviour
     public void PoliceCalled(Player offender, Crime crime)
     {
         Calls.Add(crime);
-        Console.WriteLine($"[police] {crime.GetType().Name} called in at {offender.transform.position}");
+        Console.WriteLine($"[police] {crime.GetType().Name} called in against {offender.name}");
     }
 }
