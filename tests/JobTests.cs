@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using CounterfeitMod;
+using Example;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.Law;
 using Il2CppScheduleOne.Map;
