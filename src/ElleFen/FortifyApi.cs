@@ -11,7 +11,7 @@ internal static class FortifyApi
     /// <summary>The DevKeys preference, off until the mod has read it.</summary>
     public static bool DevKeys => PressCore.DevKeys?.Value ?? false;
 
-    public static void Notify(string title, string text) => NotificationsManager.Instance?.SendNotification(title, text);
+    public static void Notify(string title, string text) => NotificationsManager.Instance.SendNotification(title, text);
 
     public static bool KeyHeld(KeyCode key) => Input.GetKey(key);
 
