@@ -62,13 +62,13 @@ public static class World
         }
     }
 
-    /// <summary>Four floats a plant (x, y, z, alpha 1), in an RGBA32 texture of four pixels a plant.</summary>
+    /// <summary>Four floats a plant (x, y, z, alpha 1), in an RGBAFloat texture of one pixel a plant.</summary>
     private static InstanceObjectData Plants(string id, params (float x, float z)[] at)
     {
         var floats = at.SelectMany(p => new[] { p.x, 0f, p.z, 1f }).ToArray();
         var bytes = new byte[floats.Length * 4];
         Buffer.BlockCopy(floats, 0, bytes, 0, bytes.Length);
-        var tex = new Texture2D(at.Length * 4, 1, TextureFormat.RGBA32, false);
+        var tex = new Texture2D(at.Length, 1, TextureFormat.RGBAFloat, false);
         tex.LoadRawTextureData(new Il2CppStructArray<byte>(bytes));
         return new InstanceObjectData { Id = id, PositionData = tex, InstanceCount = at.Length };
     }

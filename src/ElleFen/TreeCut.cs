@@ -127,7 +127,7 @@ internal static class TreeCut
             FortifyApi.Log($"Trees: {rows} tree(s) cleared off the lot ({cut} trunk(s)).");
     }
 
-    /// <summary>Pick out the readable RGBA32 position textures of tree
+    /// <summary>Pick out the readable RGBAFloat position textures of tree
     /// instances, keeping a copy of their original bytes.</summary>
     private static void Find()
     {
@@ -149,7 +149,7 @@ internal static class TreeCut
                 if ((inst.Id ?? "").IndexOf("tree", StringComparison.OrdinalIgnoreCase) < 0) continue;
                 var tex = inst.PositionData;
                 // GetRawTextureData needs a readable texture.
-                if (tex == null || !tex.isReadable || tex.format != TextureFormat.RGBA32) continue;
+                if (tex == null || !tex.isReadable || tex.format != TextureFormat.RGBAFloat) continue;
                 int id = tex.GetInstanceID();
                 // A texture already held keeps its first capture. Reading it again would pick up
                 // the zeroed alphas.
