@@ -116,7 +116,7 @@ public static class Random
     public static float value => System.Random.Shared.NextSingle();
 }
 
-public enum TextureFormat { RGBA32, RGBAFloat }
+public enum TextureFormat { RGBAFloat }
 
 public sealed class Texture2D : Object
 {
@@ -125,7 +125,7 @@ public sealed class Texture2D : Object
     public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
     {
         format = textureFormat;
-        _data = new byte[width * height * (textureFormat == TextureFormat.RGBAFloat ? 16 : 4)];
+        _data = new byte[width * height * 16]; // four floats a pixel
     }
 
     public TextureFormat format { get; }
