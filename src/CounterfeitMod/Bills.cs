@@ -73,7 +73,7 @@ internal static class Bills
         realOk = true;
         var shop = cart?.Shop;
         if (shop == null) return 0;
-        var inv = PlayerSingleton<Il2CppScheduleOne.PlayerScripts.PlayerInventory>.Instance;
+        var inv = PlayerSingleton<PlayerInventory>.Instance;
         if (inv == null) return 0;
         uint owned = inv.GetAmountOfItem("cf_bills");
         if (owned == 0) return 0;
@@ -86,8 +86,8 @@ internal static class Bills
         var pay = shop.PaymentType;
         // Cash shops check cash and Electronic shops the online balance. Any other type accepts
         // either.
-        bool ok = pay == Il2CppScheduleOne.UI.Shop.ShopInterface.EPaymentType.Cash ? cash >= price
-                : pay == Il2CppScheduleOne.UI.Shop.ShopInterface.EPaymentType.Electronic ? online >= price
+        bool ok = pay == ShopInterface.EPaymentType.Cash ? cash >= price
+                : pay == ShopInterface.EPaymentType.Electronic ? online >= price
                 : cash >= price || online >= price;
         realOk = ok;
 
@@ -109,8 +109,8 @@ internal static class Bills
             float cash = Money.GetCashBalance();
             float online = 0f;
             try { online = Money.GetOnlineBalance(); } catch { }
-            return shop.PaymentType == Il2CppScheduleOne.UI.Shop.ShopInterface.EPaymentType.Cash ? cash >= price
-                 : shop.PaymentType == Il2CppScheduleOne.UI.Shop.ShopInterface.EPaymentType.Electronic ? online >= price
+            return shop.PaymentType == ShopInterface.EPaymentType.Cash ? cash >= price
+                 : shop.PaymentType == ShopInterface.EPaymentType.Electronic ? online >= price
                  : cash >= price || online >= price;
         }
         catch { return true; }
@@ -198,7 +198,7 @@ internal static class Bills
             var pay = shop.PaymentType;
             if (FortifyApi.DevKeys) Kit.Log?.Msg($"Fake bills: {shop.ShopName} takes {pay}.");
 
-            var inv = PlayerSingleton<Il2CppScheduleOne.PlayerScripts.PlayerInventory>.Instance;
+            var inv = PlayerSingleton<PlayerInventory>.Instance;
             if (inv == null) return true;
 
             uint owned = inv.GetAmountOfItem("cf_bills");
@@ -326,7 +326,7 @@ internal static class Bills
     /// <summary>Dev only.</summary>
     public static void DevGive(int n)
     {
-        var inv = PlayerSingleton<Il2CppScheduleOne.PlayerScripts.PlayerInventory>.Instance;
+        var inv = PlayerSingleton<PlayerInventory>.Instance;
         var def = Il2CppScheduleOne.Registry.GetItem<Il2CppScheduleOne.ItemFramework.ItemDefinition>("cf_bills");
         var inst = def?.GetDefaultInstance(n);
         // Nothing is added if the stack won't fit.
@@ -341,7 +341,7 @@ internal static class Bills
             if (s == null || s.ShopName != "Dan's Hardware") continue;
             if (FortifyApi.KeyHeld(KeyCode.LeftShift)) s.PaymentType = ShopInterface.EPaymentType.Cash;
             s.SetIsOpen(true);
-            Kit.Log?.Msg($"Dev: {s.ShopName} open (takes {s.PaymentType}); cash {Money.GetCashBalance():N0}, fake bills {PlayerSingleton<Il2CppScheduleOne.PlayerScripts.PlayerInventory>.Instance?.GetAmountOfItem("cf_bills")}.");
+            Kit.Log?.Msg($"Dev: {s.ShopName} open (takes {s.PaymentType}); cash {Money.GetCashBalance():N0}, fake bills {PlayerSingleton<PlayerInventory>.Instance?.GetAmountOfItem("cf_bills")}.");
             return;
         }
         Kit.Log?.Msg("Dev: Dan's Hardware not found.");
@@ -371,7 +371,7 @@ internal static class Bills
         if (cheapest == null) return;
 
         float cashBefore = Money.GetCashBalance();
-        uint billsBefore = PlayerSingleton<Il2CppScheduleOne.PlayerScripts.PlayerInventory>.Instance?.GetAmountOfItem("cf_bills") ?? 0;
+        uint billsBefore = PlayerSingleton<PlayerInventory>.Instance?.GetAmountOfItem("cf_bills") ?? 0;
 
         pick.Cart.ClearCart();
         pick.Cart.AddItem(cheapest, 1);
@@ -380,7 +380,7 @@ internal static class Bills
         pick.Cart.ClearCart();
 
         float cashAfter = Money.GetCashBalance();
-        uint billsAfter = PlayerSingleton<Il2CppScheduleOne.PlayerScripts.PlayerInventory>.Instance?.GetAmountOfItem("cf_bills") ?? 0;
+        uint billsAfter = PlayerSingleton<PlayerInventory>.Instance?.GetAmountOfItem("cf_bills") ?? 0;
         Kit.Log?.Msg($"Dev: bought {cheapest.Item?.Name} (${cheapest.Price:N0}) at {pick.ShopName}. Cash {cashBefore:N0} -> {cashAfter:N0}, fake bills {billsBefore} -> {billsAfter}.");
     }
 }
