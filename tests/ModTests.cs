@@ -17,20 +17,20 @@ using static Il2CppScheduleOne.UI.Shop.ShopInterface;
 namespace Tests;
 
 /// <summary>One class, so that the tests, which share the mod's static state, run one at a time.</summary>
-public class JobTests
+public class ModTests
 {
     private static PlayerInventory Inv => PlayerSingleton<PlayerInventory>.Instance;
     private static ShopInterface Dans => AllShops.Single(s => s.ShopName == "Dan's Hardware");
     private static ShopListing Tent => Dans.Listings.Single(l => l.Item.Name == "Grow Tent");
     private static uint Notes => Inv.GetAmountOfItem("cf_bills");
 
-    static JobTests()
+    static ModTests()
     {
         World.Build();
         World.Load();
     }
 
-    public JobTests()
+    public ModTests()
     {
         MoneyManager.CashBalance = MoneyManager.OnlineBalance = 0f;
         Array.Clear(Inv.Slots);
@@ -49,7 +49,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job1_PaysWithFakeBills()
+    public void PaysWithFakeBills()
     {
         BuyTent(3);
         Assert.Equal(0u, Notes);
@@ -73,7 +73,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job2_NotesLightTheCheckout()
+    public void NotesLightTheCheckout()
     {
         Bills.DevGive(3);
         Dans.Cart.AddItem(Tent, 1);
@@ -104,7 +104,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job3_StoreThatCannotTakeTheOrder()
+    public void StoreThatCannotTakeTheOrder()
     {
         Inv.AddItemToInventory(Tent.Item.GetDefaultInstance(7)); // the notes take the last slot
         BuyTent(3);
@@ -122,7 +122,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job4_ClerkNotices()
+    public void ClerkNotices()
     {
         PressCore.CatchChance.Value = 10f;
         var police = UnityEngine.Object.FindObjectOfType<LawManager>();
@@ -153,7 +153,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job5_HintOnScreenForItsSeconds()
+    public void HintOnScreenForItsSeconds()
     {
         var stdout = Console.Out;
         var screen = new StringWriter();
@@ -170,7 +170,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job6_DevKeysOnlyWithThePreference()
+    public void DevKeysOnlyWithThePreference()
     {
         World.Frame(KeyCode.F5);
         Assert.Equal(0u, Notes);
@@ -193,7 +193,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job7_TreeClearings()
+    public void TreeClearings()
     {
         var trees = World.Foliage.BackedInstanceObjects[0];
         var bushes = World.Foliage.BackedInstanceObjects[1];
